@@ -1,0 +1,30 @@
+using PokayokeToolsSettings.Connection.Core;
+using PokayokeToolsSettings.Connection.Interface;
+using PokayokeToolsSettings.Product;
+using System;
+
+namespace PokayokeToolsSettings.Connection
+{
+    /// <summary>
+    /// 
+    /// </summary>
+    public static class ConnectionFactory
+    {
+        /// <summary>
+        /// 
+        /// </summary>
+        /// <param name="product"></param>
+        /// <param name="parameter"></param>
+        /// <returns></returns>
+        public static IConnection Create(IProduct product, ConnectionParameter parameter)
+        {
+            // The core connection is built before the product type is read, so an unknown
+            // ConnectionType throws here first.
+            IConnection connection = CoreConnectionFactory.Create(parameter);
+            var productType = product.ProductType;
+            // Every call ends in this exception, so no connection is ever returned from this
+            // method.
+            throw new Exception();
+        }
+    }
+}
