@@ -5,12 +5,6 @@ using System.Text;
 namespace Valvaria.IO
 {
     /// <summary>
-    /// 初期値ビット
-    /// </summary>
-    enum InitialCrcValue
-    { Zeros, NonZero1 = 0xffff, NonZero2 = 0x1D0F }
-
-    /// <summary>
     /// Table-driven CRC-16 with polynomial 0x1021 (4129), processed MSB-first. Instances are built
     /// with an initial value of zero.
     /// </summary>

@@ -13,6 +13,8 @@ namespace Valvaria.Product.Signal
     {
         public const byte NotAssigned = (byte)'0';
 
+        public const int Base16 = 16;
+
         public byte[] Bytes { get; protected set; }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace Valvaria.Product.Signal {
 			// characters, two transmitter information bytes, the channel as two hex characters,
 			// then the end bytes. A count or channel above 255 formats as three or more
 			// characters, so the total length check below fails.
-			var payload = CreatePayloadBytes(serialNo, isFiredFromLimitSwitch, batteryIsLow, MaxTransmissionCount.Sixteen).Concat(CreateDummyBytes(c_MonitorDummyBytesLength)).Concat(Encoding.ASCII.GetBytes(transmissionCount.ToString("X2"))).Concat(information.ToBytes()).Concat(Encoding.ASCII.GetBytes(channel.ToString("X2"))).Concat(FormatEndBytes).ToArray();
+			var payload = CreatePayloadBytes(serialNo, isFiredFromLimitSwitch, batteryIsLow, Valvaria.Product.Signal.MaxTransmissionCount.Sixteen).Concat(CreateDummyBytes(c_MonitorDummyBytesLength)).Concat(Encoding.ASCII.GetBytes(transmissionCount.ToString("X2"))).Concat(information.ToBytes()).Concat(Encoding.ASCII.GetBytes(channel.ToString("X2"))).Concat(FormatEndBytes).ToArray();
 			// The checksum covers the payload and the end bytes, but not the start bytes.
 			var generatedData = FormatStartBytes.Concat(payload).Concat(CalculateCheckSum(payload)).ToArray();
 

@@ -1,0 +1,17 @@
+// Stand-in for the AddRange extension that Prism.Core supplies for collections.
+using System.Collections.Generic;
+
+namespace System.Collections.ObjectModel
+{
+    public static class CollectionExtensions
+    {
+        public static Collection<T> AddRange<T>(this Collection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+            return collection;
+        }
+    }
+}
