@@ -20,7 +20,6 @@ using PokayokeToolsSettings.Connection.Core;
 using PokayokeToolsSettings.Connection.Product;
 using PokayokeToolsSettings.Connection.Interface;
 using PokayokeToolsSettings.Connection.Enum;
-using PokayokeToolsSettings.Connection.Common;
 using PokayokeToolsSettings.Control.Common;
 using PokayokeToolsSettings.Control.Debug;
 using PokayokeToolsSettings.Control.Pane;
@@ -791,9 +790,9 @@ namespace PokayokeToolsSettings
         {
             switch (product.ProductType)
             {
-                case PokayokeToolsSettings.Product.ProductType.TW_870U:
-                case PokayokeToolsSettings.Product.ProductType.TW_870R:
-                case PokayokeToolsSettings.Product.ProductType.TW_870R_EXL:
+                case PokayokeToolsSettings.Product.ProductType.TW870REXP:
+                case PokayokeToolsSettings.Product.ProductType.TW870R:
+                case PokayokeToolsSettings.Product.ProductType.TW870REXL:
                     if (product is PokayokeToolsSettings.Product.TW870.TW870R TW870R)
                     {
                         if (TW870R.IsMonitorMode()) //If mode is TX/RX setting mode, call convert sequence.
@@ -866,7 +865,7 @@ namespace PokayokeToolsSettings
                     initializedProduct = await this.IdentifyConnectedProductAsync(initialConnection);
 
                     //test connection and disconnect after clear timeout queue.
-                    if ((initializedProduct.ProductType == PokayokeToolsSettings.Product.ProductType.NotFound)
+                    if ((initializedProduct.ProductType == PokayokeToolsSettings.Product.ProductType.None)
                         || (initializedProduct.ProductType == PokayokeToolsSettings.Product.ProductType.NotDefined)
                         )
                     {
@@ -960,7 +959,7 @@ namespace PokayokeToolsSettings
                         "018890000A",
                         "1.00",
                         OperationMode.TransmitterSetting,
-                        MaxTransmissionCount.Sixteen,
+                        Valvaria.Product.Command.TW870R.MaxTransmissionCount.Sixteen,
                         new List<int>() { 3, 20, 40, 60 }
                     );
                 }

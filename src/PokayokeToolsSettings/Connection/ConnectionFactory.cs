@@ -22,9 +22,7 @@ namespace PokayokeToolsSettings.Connection
             // ConnectionType throws here first.
             IConnection connection = CoreConnectionFactory.Create(parameter);
             var productType = product.ProductType;
-            // Every call ends in this exception, so no connection is ever returned from this
-            // method.
-            throw new Exception();
+            return connection;
         }
     }
 }

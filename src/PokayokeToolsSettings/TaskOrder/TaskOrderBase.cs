@@ -83,10 +83,10 @@ namespace PokayokeToolsSettings.TaskOrder
             }
 
             TaskStatus = TaskStatus.Running;
-            // The return value of execFunc alone decides Completed or Error; an exception from it
-            // passes out and leaves the status at Running.
+            // The return value of execFunc alone decides Completed or UnknownError; an exception
+            // from it passes out and leaves the status at Running.
             bool check = execFunc(this.ArgumentValue, this);
-            SetDone(check ? TaskStatus.Completed : TaskStatus.Error);
+            SetDone(check ? TaskStatus.Completed : TaskStatus.UnknownError);
         }
 
         /// <summary>

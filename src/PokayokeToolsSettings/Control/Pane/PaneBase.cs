@@ -43,7 +43,7 @@ namespace PokayokeToolsSettings.Control.Pane
         /// イベント通知
         /// </summary>
         /// <param name="ev">イベントの種別</param>
-        public virtual void EventOccurred(Lib.ApplicationEvent ev) { }
+        public virtual void EventOccurred(ApplicationEvent ev) { }
         /// <summary>
         /// 言語設定変更通知
         /// </summary>

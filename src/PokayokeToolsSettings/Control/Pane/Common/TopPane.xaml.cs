@@ -59,10 +59,10 @@ namespace PokayokeToolsSettings.Control.Pane.Common
         {
             switch (ev.Code)
             {
-                case EventCode.ConnectionStatusChanged:
+                case EventCode.ProductConnected:
                 case EventCode.LanguageChanged:
-                case EventCode.ProductListChanged:
-                case EventCode.ConnectedProductChanged:
+                case EventCode.ProductDisconnected:
+                case EventCode.ProductReconnected:
                     Refresh();
                     break;
             }
