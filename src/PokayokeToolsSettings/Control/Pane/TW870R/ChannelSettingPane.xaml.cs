@@ -250,7 +250,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 else
                 {
                     mainWindow.RequestTaskOrder(new NotifyToUserTaskOrder(TaskType.NotifyToUserWhenEnded,
-                    string.Format(LocExtension.GetLocalizedValue<string>("S_ConnectionLostWhileSetting"), productTypeString)));
+                    string.Format(LocExtension.GetLocalizedValue<string>("S_ConnectionLostWhileSetting"), productTypeString), TaskTimeout));
                 }
             }
             finally
