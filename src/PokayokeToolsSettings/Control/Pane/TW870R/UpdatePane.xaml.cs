@@ -8,20 +8,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using PokayokeToolsSettings.Control.Contents.Debug;
-using PokayokeToolsSettings.Control.Parts;
 using Valvaria.IO;
-using PokayokeToolsSettings.Control.Pane.SteelSeriesApex;
-using Valvaria.Product.SteelSeriesApex;
 using PokayokeToolsSettings.TaskOrder;
 using Valvaria.Product;
 
 
 using PokayokeToolsSettings.Lib;
-using Valvaria.Product.GPRO.V1;
-using PokayokeToolsSettings.Lib.Collection;
-using PokayokeToolsSettings.Product.Apex;
-using PokayokeToolsSettings.Product.GPROV1;
 using PokayokeToolsSettings.Lib.Product.FirmwareUpdate;
 using System.IO;
 using Valvaria.Product.Command;
@@ -93,7 +85,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
             LanguageChanged();
         }
 
-        public override void EventOccurred(Lib.ApplicationEvent ev)
+        public override void EventOccurred(ApplicationEvent ev)
         {
             switch (ev.Code)
             {
@@ -580,8 +572,8 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     {
                         taskOrder.SetResultValue(_recvCommand);
                         // Any matching reply marks the order done. A nonzero status code makes it
-                        // Failed instead of Completed, which the caller treats as a failed pass.
-                        taskOrder.SetDone(_recvCommand.StatusCode == 0 ? PokayokeToolsSettings.TaskOrder.TaskStatus.Completed : PokayokeToolsSettings.TaskOrder.TaskStatus.Failed);
+                        // UnknownError instead of Completed, which the caller treats as a failed pass.
+                        taskOrder.SetDone(_recvCommand.StatusCode == 0 ? PokayokeToolsSettings.TaskOrder.TaskStatus.Completed : PokayokeToolsSettings.TaskOrder.TaskStatus.UnknownError);
                         taskOrder.ResetEvent.Set();
                         return true;
                     }
@@ -619,13 +611,13 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
                 // If the declared length is not yet fully buffered, the loop stops and waits for
                 // more bytes in a later callback.
-                if (parameterLength > buffer.Length - 1)
+                if (parameterLength > parameterPosition.Length - 1)
                 {
                     break;
                 }
                 else
                 {
-                    var recvCommandBytes = buffer.Pick(keyPosition, parameterLength);
+                    var recvCommandBytes = buffer.Pick(keyPosition, keyPosition + parameterLength);
                     // Byte 2 of the frame is used as the command code, and the part after the
                     // three header bytes counts as payload.
                     var _recvCommand = new UpdateCommandBase(recvCommandBytes[2], recvCommandBytes.Length - 3, recvCommandBytes);

@@ -119,7 +119,7 @@ namespace PokayokeToolsSettings.Lib.Product.FirmwareUpdate
             => Encoding.UTF8.GetString(binary).Trim().Replace("\r", "").Split('\n')
                 .Select(str => str.Trim().Split('\t')).ToList();
 
-        private static string GetSHA256HashString(byte[] binary)
+        internal static string GetSHA256HashString(byte[] binary)
         {
             using (var sha256 = new SHA256CryptoServiceProvider())
             {
