@@ -129,9 +129,8 @@ namespace Valvaria.IO
         /// <returns>見つかった位置 見つからなかった場合は-1</returns>
         public int FindFromHead(byte[] findData, int startPosition = 0, int endPosition = 0)
         {
-            // Naive matcher: after a mismatch it restarts only when the current byte equals the
-            // first pattern byte. It does not backtrack, so overlapping partial matches can be
-            // missed.
+            // Naive matcher: after a mismatch the scan restarts one byte past where the partial
+            // match began, so overlapping partial matches are not missed.
             var findPosition = 0;
             int i = startPosition;
             var bufferSpan = BufferSpan;
@@ -157,11 +156,7 @@ namespace Valvaria.IO
                         continue;
                     }
                 }
-                else if (bufferSpan[i] == findData[0])
-                {
-                    findPosition = 1;
-                    continue;
-                }
+                i -= findPosition;
                 findPosition = 0;
             }
             return -1;
@@ -179,10 +174,9 @@ namespace Valvaria.IO
             {
                 if (bufferSpan[i] == findData[0])
                 {
-                    // This searches forward from i to the end, so it succeeds if any later match
-                    // exists, not only one starting at i. The returned i is therefore the last
-                    // position holding the first pattern byte at or before a match.
-                    if (FindFromHead(findData, i) != NotAssigned)
+                    // A forward search from i that stops at i is a match starting at i, so the
+                    // result is the last match starting at or before the start position.
+                    if (FindFromHead(findData, i) == i)
                     {
                         return i;
                     }

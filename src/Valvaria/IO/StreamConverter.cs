@@ -369,14 +369,16 @@ namespace Valvaria.IO
                             {
                                 var byteData = Convert.ToByte(workBuffer.ReadByte());
                                 layOverBytes.WriteByte(byteData);
-                                // On a mismatch, the pending partial end-byte match is moved into
-                                // the body. The mismatching byte is not rechecked as the start of
-                                // EndBytes.
+                                // On a mismatch, only the first byte of the pending partial
+                                // end-byte match is moved into the body. The scan steps back to the
+                                // byte after it, so the rest, the mismatching byte included, is
+                                // rechecked as the start of EndBytes.
                                 if (byteData != format.EndBytes[endFor])
                                 {
                                     endFor = 0;
                                     var layoverBytes = layOverBytes.ToArray();
-                                    buffer.Write(layoverBytes, 0, layoverBytes.Length);
+                                    buffer.Write(layoverBytes, 0, 1);
+                                    workBuffer.Seek(1 - layoverBytes.Length, SeekOrigin.Current);
                                     layOverBytes.Close();
                                     layOverBytes = new MemoryStream();
                                 }

@@ -113,6 +113,7 @@ namespace Valvaria.IO.File
 
             // With the default generator, all queued text goes to FilePath.
             realFilepathGenerator = (path, content) => FilePath;
+            RealFilePath = realFilepathGenerator(FilePath, "");
 
             queue = new ConcurrentQueue<string>();
             cts = new CancellationTokenSource();
@@ -143,6 +144,7 @@ namespace Valvaria.IO.File
             MaximumQueuingCount = maximumQueuingCount;
 
             realFilepathGenerator = filepathGenerator;
+            RealFilePath = realFilepathGenerator(FilePath, "");
 
             queue = new ConcurrentQueue<string>();
             cts = new CancellationTokenSource();

@@ -120,7 +120,8 @@ namespace Valvaria.Product.Command {
 
 			// With strict matching the frame must have a separator after the command name. For
 			// example "@?Version 1" matches, while "@?VersionX" does not match a Version command.
-			if(useStrictMatching) SetUseSeparatorBetweenStartBytesAndPayload(true, AtCommandEnumExtension.ToBytes(separationCode));//@Command + スペース＝値と見做す（@CommandXXXのような形ではマッチしないようにする）
+			// Separation code None has no separator to require.
+			if(useStrictMatching && separationCode != CommandValueSeparationCode.None) SetUseSeparatorBetweenStartBytesAndPayload(true, AtCommandEnumExtension.ToBytes(separationCode));//@Command + スペース＝値と見做す（@CommandXXXのような形ではマッチしないようにする）
 		}
 
 		/// <summary>

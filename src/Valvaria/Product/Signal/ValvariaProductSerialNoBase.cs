@@ -6,7 +6,8 @@ namespace Valvaria.Product.Signal
 {
     /// <summary>
     /// Series and product codes are kept as raw byte pairs, as strings and as ASCII bytes. Each
-    /// string is the two bytes printed in decimal and joined, so { 0x00, 0x02 } becomes "02".
+    /// string is the two bytes printed and joined: series bytes in decimal, so { 0x00, 0x02 }
+    /// becomes "02", and product bytes as one hex digit each, so { 0x04, 0x0A } becomes "4A".
     /// </summary>
     public static class ValvariaProductSerialNoBase
     {
@@ -102,16 +103,16 @@ namespace Valvaria.Product.Signal
         /// </summary>
         public static readonly byte[] ProductCodeTW820TUpdated2024 = new byte[] { 0x04, 0x0B };
 
-        public static readonly string ProductCodeTW800TString = $"{Convert.ToInt32(ProductCodeTW800T[0])}{Convert.ToInt32(ProductCodeTW800T[1])}";
-        public static readonly string ProductCodeTW800TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW800TUpdated2024[0])}{Convert.ToInt32(ProductCodeTW800TUpdated2024[1])}";
-        public static readonly string ProductCodeHCP2402TString = $"{Convert.ToInt32(ProductCodeHCP2402T[0])}{Convert.ToInt32(ProductCodeHCP2402T[1])}";
-        public static readonly string ProductCodeHCP2402TUpdated2024String = $"{Convert.ToInt32(ProductCodeHCP2402TUpdated2024[0])}{Convert.ToInt32(ProductCodeHCP2402TUpdated2024[1])}";
-        public static readonly string ProductCodeTW850TString = $"{Convert.ToInt32(ProductCodeTW850T[0])}{Convert.ToInt32(ProductCodeTW850T[1])}";
-        public static readonly string ProductCodeTW850TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW850TUpdated2024[0])}{Convert.ToInt32(ProductCodeTW850TUpdated2024[1])}";
-        public static readonly string ProductCodeTW810TString = $"{Convert.ToInt32(ProductCodeTW810T[0])}{Convert.ToInt32(ProductCodeTW810T[1])}";
-        public static readonly string ProductCodeTW810TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW810TUpdated2024[0])}{Convert.ToInt32(ProductCodeTW810TUpdated2024[1])}";
-        public static readonly string ProductCodeTW820TString = $"{Convert.ToInt32(ProductCodeTW820T[0])}{Convert.ToInt32(ProductCodeTW820T[1])}";
-        public static readonly string ProductCodeTW820TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW820TUpdated2024[0])}{Convert.ToInt32(ProductCodeTW820TUpdated2024[1])}";
+        public static readonly string ProductCodeTW800TString = $"{Convert.ToInt32(ProductCodeTW800T[0]):X}{Convert.ToInt32(ProductCodeTW800T[1]):X}";
+        public static readonly string ProductCodeTW800TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW800TUpdated2024[0]):X}{Convert.ToInt32(ProductCodeTW800TUpdated2024[1]):X}";
+        public static readonly string ProductCodeHCP2402TString = $"{Convert.ToInt32(ProductCodeHCP2402T[0]):X}{Convert.ToInt32(ProductCodeHCP2402T[1]):X}";
+        public static readonly string ProductCodeHCP2402TUpdated2024String = $"{Convert.ToInt32(ProductCodeHCP2402TUpdated2024[0]):X}{Convert.ToInt32(ProductCodeHCP2402TUpdated2024[1]):X}";
+        public static readonly string ProductCodeTW850TString = $"{Convert.ToInt32(ProductCodeTW850T[0]):X}{Convert.ToInt32(ProductCodeTW850T[1]):X}";
+        public static readonly string ProductCodeTW850TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW850TUpdated2024[0]):X}{Convert.ToInt32(ProductCodeTW850TUpdated2024[1]):X}";
+        public static readonly string ProductCodeTW810TString = $"{Convert.ToInt32(ProductCodeTW810T[0]):X}{Convert.ToInt32(ProductCodeTW810T[1]):X}";
+        public static readonly string ProductCodeTW810TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW810TUpdated2024[0]):X}{Convert.ToInt32(ProductCodeTW810TUpdated2024[1]):X}";
+        public static readonly string ProductCodeTW820TString = $"{Convert.ToInt32(ProductCodeTW820T[0]):X}{Convert.ToInt32(ProductCodeTW820T[1]):X}";
+        public static readonly string ProductCodeTW820TUpdated2024String = $"{Convert.ToInt32(ProductCodeTW820TUpdated2024[0]):X}{Convert.ToInt32(ProductCodeTW820TUpdated2024[1]):X}";
 
         public static readonly byte[] ProductCodeTW800TAscii = Encoding.ASCII.GetBytes(ProductCodeTW800TString);
         public static readonly byte[] ProductCodeTW800TUpdated2024Ascii = Encoding.ASCII.GetBytes(ProductCodeTW800TUpdated2024String);
