@@ -56,7 +56,7 @@ namespace PokayokeToolsSettings.Tests
                 Parity = Parity.Even,
                 StopBits = StopBits.Two,
                 Handshake = Handshake.RequestToSend,
-                IPAddress = "192.168.0.10",
+                IPAddress = "127.0.0.1",
                 PortNumber = 10001,
             };
             saved.Save(path);
@@ -65,7 +65,7 @@ namespace PokayokeToolsSettings.Tests
             loaded.Load(path);
 
             Assert.Equal(saved.ToJson(), loaded.ToJson());
-            Assert.Equal("192.168.0.10:10001", loaded.ToString());
+            Assert.Equal("127.0.0.1:10001", loaded.ToString());
         }
     }
 }
