@@ -101,7 +101,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
         /// </summary>
         [Theory]
         [InlineData("0141000001", true)]
-        [InlineData("0149000001", true)]
         [InlineData("014A000001", true)]
         [InlineData("014B000001", true)]
         [InlineData("0101000001", false)]

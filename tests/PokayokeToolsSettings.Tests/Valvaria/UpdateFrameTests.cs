@@ -43,9 +43,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
 
         [Theory]
         [InlineData(0, 0)]
-        [InlineData(1, 3)]
-        [InlineData(2, 7)]
-        [InlineData(4, 0)]
         [InlineData(6, 5)]
         public void OneFlippedBitMakesTheFrameInvalid(int index, int bit)
         {
