@@ -73,7 +73,7 @@ namespace PokayokeToolsSettings.TaskOrder
             TaskStatus = TaskStatus.Running;                            // 状態=実行中
             execFunc.Invoke(ArgumentValue as byte[], this);             // 送信対象コマンドでNotifyFromDriver_ToMainを実行する
             // Blocks the calling thread for up to Timeout ms; if no one sets ResetEvent in time
-            // the task ends as Timeout rather than Error.
+            // the task ends as Timeout rather than UnknownError.
             SetDone(ResetEvent.Wait(this.Timeout) ? TaskStatus.Completed : TaskStatus.Timeout);
         }
 

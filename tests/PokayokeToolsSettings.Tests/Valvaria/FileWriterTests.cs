@@ -45,21 +45,27 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
             Assert.Equal("E 2\r\nE 4\r\n", System.IO.File.ReadAllText(errors));
         }
 
+        /// <summary>
+        /// Text queued before Dispose is written, even when Dispose comes before the worker has started.
+        /// </summary>
         [Fact]
         public void QueuingWriterWritesQueuedLinesByDispose()
         {
-            var path = PathOf("queued.txt");
-            using (var writer = new QueuingWriter(path, autoLineBreak: true, intervalTimer: 20))
+            for (var i = 0; i < 50; i++)
             {
-                writer.Enqueue("first");
-                writer.Enqueue("second");
-            }
+                var path = PathOf($"queued{i}.txt");
+                using (var writer = new QueuingWriter(path, autoLineBreak: true, intervalTimer: 20))
+                {
+                    writer.Enqueue("first");
+                    writer.Enqueue("second");
+                }
 
-            Assert.Equal("first\r\nsecond\r\n", System.IO.File.ReadAllText(path));
+                Assert.Equal("first\r\nsecond\r\n", System.IO.File.ReadAllText(path));
+            }
         }
 
         /// <summary>
-        /// Slip: RealFilePath was never assigned and read null.
+        /// RealFilePath names the file that both constructors write to.
         /// </summary>
         [Fact]
         public void QueuingWriterReportsTheFileItWritesTo()

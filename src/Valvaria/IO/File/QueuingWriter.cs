@@ -118,7 +118,7 @@ namespace Valvaria.IO.File
             queue = new ConcurrentQueue<string>();
             cts = new CancellationTokenSource();
             task = Task.Factory
-                    .StartNew(WriteOperation, cts.Token,
+                    .StartNew(WriteOperation, CancellationToken.None,
                         TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
@@ -149,7 +149,7 @@ namespace Valvaria.IO.File
             queue = new ConcurrentQueue<string>();
             cts = new CancellationTokenSource();
             task = Task.Factory
-                    .StartNew(WriteOperation, cts.Token,
+                    .StartNew(WriteOperation, CancellationToken.None,
                         TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 

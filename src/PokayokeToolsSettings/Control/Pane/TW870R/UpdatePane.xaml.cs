@@ -607,10 +607,11 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 }
                 var parameterPosition = buffer.Pick(keyPosition, -1);
 
+                // If the length byte or the declared length is not yet fully buffered, the loop
+                // stops and waits for more bytes in a later callback.
+                if (parameterPosition.Length < 2) break;
                 var parameterLength = parameterPosition[1];
 
-                // If the declared length is not yet fully buffered, the loop stops and waits for
-                // more bytes in a later callback.
                 if (parameterLength > parameterPosition.Length - 1)
                 {
                     break;
