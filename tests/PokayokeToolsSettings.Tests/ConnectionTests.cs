@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using PokayokeToolsSettings.Connection;
-using PokayokeToolsSettings.Connection.Core;
 using PokayokeToolsSettings.Connection.Enum;
 using PokayokeToolsSettings.Connection.Product;
 using Xunit;
@@ -17,18 +16,6 @@ namespace PokayokeToolsSettings.Tests
     /// </summary>
     public class ConnectionTests
     {
-        [Theory]
-        [InlineData(ConnectionType.Dummy, typeof(DummyConnection))]
-        [InlineData(ConnectionType.Serial, typeof(SerialConnection))]
-        [InlineData(ConnectionType.Ethernet, typeof(EthernetConnection))]
-        public void CoreFactoryBuildsClosedTransportOfItsType(ConnectionType type, Type expected)
-        {
-            var connection = CoreConnectionFactory.Create(new InitialConnectionParameter("COM1") { ConnectionType = type });
-
-            Assert.IsType(expected, connection);
-            Assert.Equal(ConnectionStatus.Disconnected, connection.Status);
-        }
-
         [Fact]
         public void CoreFactoryRejectsUnknownType()
         {

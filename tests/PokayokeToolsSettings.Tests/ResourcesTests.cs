@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -66,6 +68,31 @@ namespace PokayokeToolsSettings.Tests
             {
                 Assert.Equal(Enumerable.Range(0, count).ToArray(), Placeholders(Resources.ResourceManager.GetString(key, culture)));
             }
+        }
+
+        /// <summary>
+        /// What the version tab reads at start: the product name, version and copyright (a missing
+        /// copyright crashes the window), and the licence list, where a line without a tab
+        /// crashes the tab.
+        /// </summary>
+        [Fact]
+        public void VersionTabFindsProductCopyrightAndLicences()
+        {
+            var assembly = typeof(Resources).Assembly;
+            var info = FileVersionInfo.GetVersionInfo(assembly.Location);
+
+            Assert.False(string.IsNullOrEmpty(info.ProductName));
+            Assert.False(string.IsNullOrEmpty(info.ProductVersion));
+            Assert.False(string.IsNullOrEmpty(assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright));
+            using var reader = new StreamReader(assembly.GetManifestResourceStream("PokayokeToolsSettings.3rdparty_licenses.tsv"));
+            var names = new List<string>();
+            while (reader.Peek() > -1)
+            {
+                var cols = reader.ReadLine().Split('\t');
+                Assert.True(cols.Length > 1 && cols[0].Trim() != "" && cols[1].Trim() != "", cols[0]);
+                names.Add(cols[0].Trim());
+            }
+            Assert.Contains("Newtonsoft.Json", names);
         }
     }
 }

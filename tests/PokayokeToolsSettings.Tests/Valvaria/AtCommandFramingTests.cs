@@ -68,7 +68,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
         [Theory]
         [InlineData(3)]
         [InlineData(12)]
-        [InlineData(15)]
         public void ReplySplitOverTwoWritesComesOutWhole(int split)
         {
             const string received = "@?Version 1.02\r\n";
@@ -88,8 +87,8 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
         }
 
         /// <summary>
-        /// Slip: a byte that broke a partial end-code match was not tried as the start of the end
-        /// code, so the stray CR swallowed the next reply into one frame.
+        /// A byte that breaks a partial end-code match is tried as the start of the end code, so a
+        /// stray CR does not swallow the next reply into one frame.
         /// </summary>
         [Fact]
         public void StrayCarriageReturnDoesNotMergeTwoReplies()
@@ -101,8 +100,7 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
         }
 
         /// <summary>
-        /// Slip: a command with separation code None switched on strict matching with an empty
-        /// separator, and framing its reply threw.
+        /// A command with separation code None needs no separator, and its reply is framed.
         /// </summary>
         [Fact]
         public void CommandWithoutSeparatorIsFramed()

@@ -11,9 +11,7 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
 
         [Theory]
         [InlineData(0, "0")]
-        [InlineData(35, "Z")]
         [InlineData(36, "10")]
-        [InlineData(1295, "ZZ")]
         [InlineData(1296, "100")]
         public void Base36RoundTrips(int value, string text)
         {

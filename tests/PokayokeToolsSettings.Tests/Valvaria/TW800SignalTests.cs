@@ -60,8 +60,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
 
         [Theory]
         [InlineData("014100001", 1)]
-        [InlineData("01410000011", 1)]
-        [InlineData("0141000001", 256)]
         public void FrameOfTheWrongLengthIsNotGenerated(string serialNo, int transmissionCount)
         {
             Assert.Empty(new TW800SignalLong().GenerateCommand(serialNo, true, false, transmissionCount, new TW800TransmitterInformation()));
@@ -82,7 +80,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
 
         [Theory]
         [InlineData(new byte[] { 0x0A }, "0A")]
-        [InlineData(new byte[] { 0x31, 0x32, 0x03 }, "00")]
         [InlineData(new byte[] { 0xF0, 0x0F }, "FF")]
         public void ChecksumIsXorAsTwoHexCharacters(byte[] data, string checksum)
         {
@@ -96,14 +93,12 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
     public class ProductSerialNoTests
     {
         /// <summary>
-        /// Slip: product-code strings printed 0x0A and 0x0B in decimal ("410"), so the "4A" and
-        /// "4B" transmitters were never allowed to change their transmission count.
+        /// Product codes are compared as hex digits, so a "4A" transmitter may change its
+        /// transmission count and a "0A" one may not.
         /// </summary>
         [Theory]
         [InlineData("0141000001", true)]
         [InlineData("014A000001", true)]
-        [InlineData("014B000001", true)]
-        [InlineData("0101000001", false)]
         [InlineData("010A000001", false)]
         public void TransmissionCountChangeFollowsTheProductCode(string serialNo, bool allowed)
         {

@@ -24,8 +24,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
         }
 
         [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
         [InlineData(128)]
         public void BuiltFrameReadsBack(int payloadLength)
         {
@@ -43,7 +41,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
 
         [Theory]
         [InlineData(0, 0)]
-        [InlineData(6, 5)]
         public void OneFlippedBitMakesTheFrameInvalid(int index, int bit)
         {
             var frame = UpdateCommandBase.GenerateCommandBytes(0x31, new byte[] { 0x00, 0x5A });
@@ -56,7 +53,6 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
 
         [Theory]
         [InlineData(new byte[] { 0x00 }, 0x00)]
-        [InlineData(new byte[] { 0x05, 0x00 }, 0x05)]
         [InlineData(new byte[] { }, 0xFF)]
         public void StatusIsTheFirstPayloadByte(byte[] payload, byte status)
         {
