@@ -58,11 +58,10 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
             Assert.False(signal.IsValidTightenData());
         }
 
-        [Theory]
-        [InlineData("014100001", 1)]
-        public void FrameOfTheWrongLengthIsNotGenerated(string serialNo, int transmissionCount)
+        [Fact]
+        public void FrameOfTheWrongLengthIsNotGenerated()
         {
-            Assert.Empty(new TW800SignalLong().GenerateCommand(serialNo, true, false, transmissionCount, new TW800TransmitterInformation()));
+            Assert.Empty(new TW800SignalLong().GenerateCommand("014100001", true, false, 1, new TW800TransmitterInformation()));
         }
 
         [Theory]

@@ -23,10 +23,10 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
             Assert.Equal("31C3", crc.ComputeChecksumHexString(data));
         }
 
-        [Theory]
-        [InlineData(128)]
-        public void BuiltFrameReadsBack(int payloadLength)
+        [Fact]
+        public void BuiltFrameReadsBack()
         {
+            const int payloadLength = 128;
             var payload = Enumerable.Range(0, payloadLength).Select(i => (byte)(i * 7)).ToArray();
             var frame = UpdateCommandBase.GenerateCommandBytes(0x20, payload);
             var crc = new Crc16ccitt().ComputeChecksum(frame.Take(frame.Length - 2).ToArray());
@@ -39,12 +39,11 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
             Assert.Equal(payload, command.Payload);
         }
 
-        [Theory]
-        [InlineData(0, 0)]
-        public void OneFlippedBitMakesTheFrameInvalid(int index, int bit)
+        [Fact]
+        public void OneFlippedBitMakesTheFrameInvalid()
         {
             var frame = UpdateCommandBase.GenerateCommandBytes(0x31, new byte[] { 0x00, 0x5A });
-            frame[index] ^= (byte)(1 << bit);
+            frame[0] ^= 1;
             var command = Read(frame);
 
             Assert.False(command.IsValid);
