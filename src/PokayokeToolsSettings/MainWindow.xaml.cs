@@ -194,7 +194,13 @@ namespace PokayokeToolsSettings
             this.reconnectTimer.Interval = new TimeSpan(0, 0, 1);
             this.reconnectTimer.Tick += (sender, ev) =>
             {
-                lock (this.reconnectLock)
+                // The watch thread holds the lock while it waits on this thread's dispatcher, so a
+                // tick that finds the lock taken is skipped rather than block the UI thread.
+                if (!Monitor.TryEnter(this.reconnectLock))
+                {
+                    return;
+                }
+                try
                 {
                     if (0 <= this.reconnectTimerValue)
                     {
@@ -239,6 +245,10 @@ namespace PokayokeToolsSettings
                         }
                     }
                 }
+                finally
+                {
+                    Monitor.Exit(this.reconnectLock);
+                }
             };
         }
 
@@ -278,7 +288,8 @@ namespace PokayokeToolsSettings
                                                 // This runs on the watch thread under reconnectLock.
                                                 // Otherwise the timer tick could time the wait out
                                                 // while this check is deciding whether the same
-                                                // device came back.
+                                                // device came back. A tick meanwhile is skipped, so
+                                                // the Dispatcher.Invoke below cannot deadlock.
                                                 if (this.ViewModel.ConnectedProduct.IsSame(newProduct))
                                                 {
                                                     this.WriteToDebugWindow($"Connected product is SAME. {this.ViewModel.ConnectedProduct} vs {newProduct}");
@@ -487,6 +498,9 @@ namespace PokayokeToolsSettings
             }
             finally
             {
+                // The monitor handler belongs to the closed connection.
+                this.SetDataReceivedHandlerToConnection(null);
+
                 //画面状態変化部分
                 this.ViewModel.ConnectionStatus = PokayokeToolsSettings.Connection.Enum.ConnectionStatus.Disconnected;
                 this.ViewModel.ConnectedProduct = new ProductBase();

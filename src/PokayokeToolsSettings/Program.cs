@@ -28,7 +28,8 @@ namespace PokayokeToolsSettings
             var assemblyName = new AssemblyName(args.Name);
 
             var path = assemblyName.Name + ".dll";
-            if (!assemblyName.CultureInfo.Equals(CultureInfo.InvariantCulture))
+            // A short name carries no culture part, and its CultureInfo is null.
+            if (assemblyName.CultureInfo != null && !assemblyName.CultureInfo.Equals(CultureInfo.InvariantCulture))
             {
                 // Satellite assemblies are looked up under a resource named after their culture,
                 // for example "ja\X.resources.dll".

@@ -72,10 +72,10 @@ namespace PokayokeToolsSettings
 
             var definitions = new List<ComPortDefinition>();
             // ポート情報を取得
-            var portsClass = new ManagementClass("Win32_PnPEntity");
+            using var portsClass = new ManagementClass("Win32_PnPEntity");
             // Queries every Plug and Play entity, so the result is filtered below to names that
             // carry a "(COMn)" suffix.
-            var comPorts = portsClass.GetInstances();
+            using var comPorts = portsClass.GetInstances();
 
             foreach (var port in comPorts)
             {
@@ -94,6 +94,7 @@ namespace PokayokeToolsSettings
                         definitions.Add(new ComPortDefinition(m.Groups[1].Value.Trim(), m.Groups[2].Value.Trim()));
                     }
                 }
+                port.Dispose();
             }
 
             // COMポート番号の若い順にソートする

@@ -138,9 +138,8 @@ namespace PokayokeToolsSettings
             get => processType;
             set
             {
-                // beforeProcessType is set to the new value, the same as processType, before it is
-                // read.
-                SetProperty(ref beforeProcessType, value);
+                // beforeProcessType keeps the previous value before processType takes the new one.
+                SetProperty(ref beforeProcessType, processType);
                 SetProperty(ref processType, value);
 
                 if (Inprogress)

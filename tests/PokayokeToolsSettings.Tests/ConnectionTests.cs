@@ -41,7 +41,7 @@ namespace PokayokeToolsSettings.Tests
 
                 // Connected but not initialized: nothing may go out.
                 Assert.False(connection.Send(Encoding.ASCII.GetBytes("X")));
-                connection.MarkInitialized();
+                Assert.True(connection.MarkInitialized());
                 var question = Encoding.ASCII.GetBytes("@?ModelName\r\n");
                 Assert.True(connection.Send(question));
                 var heard = new byte[question.Length];

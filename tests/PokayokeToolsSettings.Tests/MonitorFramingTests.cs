@@ -54,5 +54,29 @@ namespace PokayokeToolsSettings.Tests
             Assert.Equal(new[] { 1, 255 }, signals.Select(signal => signal.TransmissionCount));
             Assert.Equal(new[] { 3, 76 }, signals.Select(signal => signal.TransmissionChannel));
         }
+
+        /// <summary>
+        /// Frames written on one thread while another reads the converter are all found.
+        /// </summary>
+        [Fact]
+        public void FramesWrittenWhileAnotherThreadReadsAreAllFound()
+        {
+            var frame = Frame("0188900001", 1, 3);
+            var converter = new StreamConverter(new List<StreamFormat>() { Format });
+            var writer = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (var i = 0; i < 20000 * frame.Length; i++) { converter.Write(new[] { frame[i % frame.Length] }); }
+            });
+            System.Threading.SpinWait.SpinUntil(() => converter.WritedLength > 0);
+            var found = 0;
+            while (!writer.IsCompleted)
+            {
+                found += converter.GetList().Count;
+                converter.FlushList();
+            }
+
+            writer.Wait();
+            Assert.Equal(20000, found + converter.GetList().Count);
+        }
     }
 }

@@ -94,5 +94,17 @@ namespace PokayokeToolsSettings.Tests
             }
             Assert.Contains("Newtonsoft.Json", names);
         }
+
+        /// <summary>
+        /// The start's assembly resolver: a short name with no embedded copy falls through to normal
+        /// probing.
+        /// </summary>
+        [Fact]
+        public void AssemblyResolveOfAShortNameWithoutEmbeddedCopyFallsThrough()
+        {
+            var resolve = typeof(Program).GetMethod("OnResolveAssembly", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.Null(resolve.Invoke(null, new object[] { null, new System.ResolveEventArgs("NoSuchAssembly") }));
+        }
     }
 }

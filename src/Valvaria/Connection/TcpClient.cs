@@ -170,22 +170,23 @@ namespace Valvaria.Connection
                     // has no effect on an open socket.
                     SetKeepAliveEnabled(socket, KeepAliveTime, KeepAliveInterval);
                 }
-                // Only the first resolved address is tried.
-                var remoteEP = new IPEndPoint(Dns.GetHostAddresses(host)[0], port);
+                // Only the first resolved IPv4 address is tried.
+                var remoteEP = new IPEndPoint(Array.Find(Dns.GetHostAddresses(host), address => address.AddressFamily == AddressFamily.InterNetwork), port);
                 var ar = socket.BeginConnect(remoteEP, null, null);
 
                 // Timeouts are capped at 21000 ms, so larger values are silently shortened.
                 if (DefaultConnectionTimeout < timeout) { timeout = DefaultConnectionTimeout; }
 
-                // A timed-out attempt leaves the socket in place and fires no callback, and the
+                // A timed-out or refused attempt closes the socket and fires no callback, and the
                 // method returns false.
                 if (!ar.AsyncWaitHandle.WaitOne(timeout) || !socket.Connected)
                 {
+                    socket.Close();
                     result = false;
                 }
                 else
                 {
-                    CreateNetworkStreams();
+                    CreateNetworkStreams(host);
 
                     // OnConnected fires before reading starts. With TLS the handshake has already
                     // completed by this point.
@@ -229,8 +230,8 @@ namespace Valvaria.Connection
                 }
                 if (socket != null)
                 {
-                    // Shutdown throws if the socket was never connected.
-                    socket.Shutdown(SocketShutdown.Both);
+                    // Shutdown throws if the socket was never connected, so it is skipped then.
+                    if (socket.Connected) { socket.Shutdown(SocketShutdown.Both); }
                     socket.Close();
                     socket = null;
                 }
@@ -245,7 +246,7 @@ namespace Valvaria.Connection
             OnDisconnected?.Invoke(isSystemCall);
         }
 
-        private void CreateNetworkStreams()
+        private void CreateNetworkStreams(string targetHost = null)
         {
             // ownsSocket is false, so closing the stream leaves the socket open. Close shuts the
             // socket down itself.
@@ -261,7 +262,9 @@ namespace Valvaria.Connection
                         return sslPolicyErrors == SslPolicyErrors.None;
                     }));
                 // サーバー認証
-                ss.AuthenticateAsClient(((IPEndPoint)socket.RemoteEndPoint).Address.ToString());
+                // The certificate is checked against the host name that was connected to, or the
+                // peer's address when only a socket was given.
+                ss.AuthenticateAsClient(targetHost ?? ((IPEndPoint)socket.RemoteEndPoint).Address.ToString());
             }
         }
 
@@ -303,14 +306,23 @@ namespace Valvaria.Connection
             }
 
             var bytes = (byte[])ar.AsyncState;
-            rs.Write(bytes, 0, length);
+            byte[] buffer;
+            // Under the lock, so a Close from another thread cannot drop rs while it is used.
+            lock (syncLock)
+            {
+                if (socket == null)
+                {
+                    return;
+                }
+                rs.Write(bytes, 0, length);
 
-            // Each callback delivers exactly the bytes from one read. Messages can be split or
-            // merged across calls.
-            var buffer = rs.ToArray();
-            var value = Encoding.UTF8.GetString(buffer);
-            rs.Close();
-            rs = new MemoryStream();
+                // Each callback delivers exactly the bytes from one read. Messages can be split or
+                // merged across calls.
+                buffer = rs.ToArray();
+                var value = Encoding.UTF8.GetString(buffer);
+                rs.Close();
+                rs = new MemoryStream();
+            }
 
             // OnReceive runs on the I/O thread before the next read is posted, so a slow handler
             // delays reception.

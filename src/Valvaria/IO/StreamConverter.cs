@@ -27,6 +27,10 @@ namespace Valvaria.IO
         /// </summary>
         private MemoryStream writeBuffer;
         /// <summary>
+        /// Guards writeBuffer, which FindPattern replaces
+        /// </summary>
+        private readonly object writeLock = new object();
+        /// <summary>
         /// Write専用
         /// </summary>
         private MemoryStream workBuffer;
@@ -104,13 +108,12 @@ namespace Valvaria.IO
         /// <param name="data"></param>
         public void Write(byte[] data)
         {
-            // Only the hand-off into writeBuffer is locked. WritedLength is updated outside the
-            // lock.
-            lock (this.writeBuffer)
+            // The hand-off into writeBuffer and the WritedLength update are locked together.
+            lock (this.writeLock)
             {
                 this.writeBuffer.Write(data, 0, data.Length);
+                WritedLength += data.Length;
             }
-            WritedLength += data.Length;
         }
         /// <summary>
         /// フォーマットに適合しているバイト配列をStreamFormatの派生クラスに変換する
@@ -177,16 +180,15 @@ namespace Valvaria.IO
         /// <returns></returns>
         private List<FoundStream> FindPattern(bool keepWorkBuffer = false)
         {
-            // Pending writes move into the work buffer under the lock. The writeBuffer is replaced
-            // after the lock is released, so a Write racing with this swap can land in the old
-            // stream and be lost.
-            lock (this.writeBuffer)
+            // Pending writes move into the work buffer, and the writeBuffer is replaced, under the
+            // lock, so a Write racing with this swap lands in the new stream.
+            lock (this.writeLock)
             {
                 var buffer = this.writeBuffer.ToArray();
                 this.workBuffer.Write(buffer, 0, buffer.Length);
+                this.writeBuffer.Close();
+                this.writeBuffer = new MemoryStream();
             }
-            this.writeBuffer.Close();
-            this.writeBuffer = new MemoryStream();
             var results = new List<KeyValuePair<long, byte[]>>();
             var changedStreams = new List<FoundStream>();
 

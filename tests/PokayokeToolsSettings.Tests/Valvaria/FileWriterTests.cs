@@ -65,6 +65,18 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
         }
 
         /// <summary>
+        /// The wait for the worker to run ends once the worker has ended.
+        /// </summary>
+        [Fact]
+        public void QueuingWriterWaitEndsOnceTheWorkerHasEnded()
+        {
+            var writer = new QueuingWriter(PathOf("queued.txt"), intervalTimer: 20);
+            writer.Dispose();
+
+            Assert.True(System.Threading.Tasks.Task.Run(writer.WaitStatusToRunning).Wait(5000));
+        }
+
+        /// <summary>
         /// RealFilePath names the file that both constructors write to.
         /// </summary>
         [Fact]

@@ -66,7 +66,12 @@ namespace PokayokeToolsSettings.Tests.ValvariaLibrary
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            Assert.False(new ValvariaTcpClient().Connect("127.0.0.1", port, Wait));
+            bool? disconnected = null;
+            var client = new ValvariaTcpClient { OnDisconnected = isSystemCall => disconnected = isSystemCall };
+            Assert.False(client.Connect("127.0.0.1", port, Wait));
+
+            client.Close();
+            Assert.False(disconnected);
         }
     }
 }

@@ -118,8 +118,8 @@ namespace PokayokeToolsSettings.Connection.Core
         /// <returns></returns>
         public bool MarkInitialized()
         {
-            // Same rule as the real connections: true only when already Initialized, false on the
-            // promoting call and when not connected.
+            // Same rule as the real connections: true when already Initialized and on the promoting
+            // call, false when not connected.
             if (connectionStatus == ConnectionStatus.Initialized)
             {
                 return true;
@@ -127,6 +127,7 @@ namespace PokayokeToolsSettings.Connection.Core
             if (connectionStatus == ConnectionStatus.Connected)
             {
                 connectionStatus = ConnectionStatus.Initialized;
+                return true;
             }
             return false;
         }

@@ -182,8 +182,8 @@ namespace PokayokeToolsSettings.Connection.Core
         /// <returns></returns>
         public bool MarkInitialized()
         {
-            // Returns true only if already Initialized; the call that promotes Connected to
-            // Initialized still returns false.
+            // Returns true when Initialized, already or by the call that promotes Connected to
+            // Initialized; otherwise false.
             if (connectionStatus == ConnectionStatus.Initialized)
             {
                 return true;
@@ -191,6 +191,7 @@ namespace PokayokeToolsSettings.Connection.Core
             if (connectionStatus == ConnectionStatus.Connected)
             {
                 connectionStatus = ConnectionStatus.Initialized;
+                return true;
             }
             return false;
         }

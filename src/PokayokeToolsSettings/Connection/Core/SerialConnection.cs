@@ -187,8 +187,8 @@ namespace PokayokeToolsSettings.Connection.Core
         /// <returns></returns>
         public bool MarkInitialized()
         {
-            // Returns true only when already Initialized; promoting from Connected returns false,
-            // and other states stay unchanged.
+            // Returns true when Initialized, already or by promotion from Connected; other states
+            // stay unchanged and return false.
             if (connectionStatus == ConnectionStatus.Initialized)
             {
                 return true;
@@ -196,6 +196,7 @@ namespace PokayokeToolsSettings.Connection.Core
             if(connectionStatus == ConnectionStatus.Connected)
             {
                 connectionStatus = ConnectionStatus.Initialized;
+                return true;
             }
             return false;
         }

@@ -157,12 +157,13 @@ namespace Valvaria.IO.File
 
         /// <summary>
         /// 書き込み処理が実行状態になるまで待つ
+        /// <para>A worker that has already ended, by Dispose or by a fault, ends the wait too.</para>
         /// </summary>
         public void WaitStatusToRunning()
         {
             while (true)
             {
-                if (IsRunning)
+                if (IsRunning || task.IsCompleted)
                 {
                     break;
                 }
@@ -206,10 +207,10 @@ namespace Valvaria.IO.File
         private void WriteOperation()
         {
             // The writer is created on the worker thread, so the file stays locked only while the
-            // task runs.
+            // task runs; using disposes it also when a write throws.
             UTF8Encoding pragmaEncoding = new UTF8Encoding(IsPutBom);
 
-            var writer = new ExclusiveFileWriter(FilePath, pragmaEncoding, AutoLineBreak, LineBreakCode.CRLF, realFilepathGenerator);
+            using var writer = new ExclusiveFileWriter(FilePath, pragmaEncoding, AutoLineBreak, LineBreakCode.CRLF, realFilepathGenerator);
 
             var contents = new List<string>();
             while (true)

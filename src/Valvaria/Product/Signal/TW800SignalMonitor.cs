@@ -125,11 +125,11 @@ namespace Valvaria.Product.Signal {
 			// An empty frame gives an empty result instead of partial slices.
 			if(Bytes.Length < 1) return new byte[] { };
 
-			// Uses the base class payload length rather than this class's 38. This keeps only the
-			// start bytes plus the long-format payload, drops the monitor-only fields, and then
-			// appends the end bytes and the trailing checksum area.
+			// Keeps the start bytes plus the long-format payload (the base class's 36), drops the
+			// monitor-only channel, and then appends the end bytes and the trailing checksum area,
+			// which follow this class's 38-byte payload.
 			var startBytes = Bytes.Take(FormatStartBytes.Length + TW800SignalLong.FormatPayloadLength);
-			var endBytes = Bytes.Skip(FormatStartBytes.Length + TW800SignalLong.FormatPayloadLength).Take(FormatEndBytes.Length + FormatAfterPayloadLength);
+			var endBytes = Bytes.Skip(FormatStartBytes.Length + FormatPayloadLength).Take(FormatEndBytes.Length + FormatAfterPayloadLength);
 
 			return startBytes.Concat(endBytes).ToArray();
 		}

@@ -104,8 +104,18 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     {
                         viewModel.ModalIsVisible = false;
                         // After a reconnect in update mode, the already loaded file is checked
-                        // again against the device as it now reports itself.
-                        SetCompatibleCheckResultToViewModel(container, viewModel.MainViewModel.ConnectedProduct, viewModel);
+                        // again against the device as it now reports itself. A version that does
+                        // not parse is shown as a corrupted file, as when the file is selected.
+                        try
+                        {
+                            SetCompatibleCheckResultToViewModel(container, viewModel.MainViewModel.ConnectedProduct, viewModel);
+                        }
+                        catch (Exception)
+                        {
+                            viewModel.ProductTypeIsCompatible = false;
+                            viewModel.VersionIsCompatible = false;
+                            viewModel.CompatibleCheckResultString = WPFLocalizeExtension.Extensions.LocExtension.GetLocalizedValue<string>("S_FirmwareFileCorrupted");
+                        }
                     }
                     break;
                 case EventCode.ProductDisconnected:
@@ -619,9 +629,10 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 else
                 {
                     var recvCommandBytes = buffer.Pick(keyPosition, keyPosition + parameterLength);
-                    // Byte 2 of the frame is used as the command code, and the part after the
+                    // Byte 2 of the frame is used as the command code (0 when a stray key byte with a
+                    // length below 2 leaves none; such a frame is invalid), and the part after the
                     // three header bytes counts as payload.
-                    var _recvCommand = new UpdateCommandBase(recvCommandBytes[2], recvCommandBytes.Length - 3, recvCommandBytes);
+                    var _recvCommand = new UpdateCommandBase(recvCommandBytes.ElementAtOrDefault(2), recvCommandBytes.Length - 3, recvCommandBytes);
 
                     if (_recvCommand.IsValid && evaluationFunc(_recvCommand))
                     {
