@@ -218,14 +218,13 @@ namespace Valvaria.IO.File
                 string content = string.Empty;
                 if (cts.IsCancellationRequested)
                 {
-                    // On cancellation the queue is drained and flushed before the writer is
-                    // disposed, so text queued before Dispose is still written.
+                    // On cancellation the queue is drained and flushed before the return disposes
+                    // the writer, so text queued before Dispose is still written.
                     while (queue.TryDequeue(out content))
                     {
                         contents.Add(content);
                     }
                     OutputListToFile(writer, contents);
-                    writer.Dispose();
                     return;
                 }
                 while (queue.TryDequeue(out content))
