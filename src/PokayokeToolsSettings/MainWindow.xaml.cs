@@ -76,11 +76,11 @@ namespace PokayokeToolsSettings
             var latestAvailableComPorts = comPortDefinitorList.Select(definition => definition.ComName).ToList();
             // Selects the first port whose device name matches the CP210x bridge. If none matches,
             // the first port is selected.
-            var productEnabledIndex = comPortDefinitorList.FindIndex(definitions => definitions.DeviceName == "Silicon Labs CP210x USB to UART Bridge");
+            var productEnabledIndex = comPortDefinitorList.FindIndex(definitions => definitions.DeviceName == Constants.DefaultComDeviceName);
 
             this.latestAvailableComPorts = latestAvailableComPorts.ToList();  //差分比較用のオブジェクト作成
 
-            this.settingFilepath = System.IO.Path.Combine(Constants.ApplicationDataPath, "general_setting.json");
+            this.settingFilepath = System.IO.Path.Combine(Constants.ApplicationDataPath, Constants.ApplicationSettingFilename);
 
             this.applicationSetting = new ApplicationSetting();
             this.applicationSetting.LanguageCode = culture.Name;
@@ -112,7 +112,7 @@ namespace PokayokeToolsSettings
             // the debug flags it sets change how ports are listed.
             ExecuteCommandLineOptions();
 
-            this.ViewModel.Title = "Pokayoke Tools Settings";
+            this.ViewModel.Title = Constants.ApplicationName;
             // EnsureHandle creates the window handle before the window is shown, so device-change
             // messages are received right away.
             var source = (HwndSource)HwndSource.FromHwnd(new WindowInteropHelper(this).EnsureHandle());  //Create window handle.
@@ -620,7 +620,7 @@ namespace PokayokeToolsSettings
                                     {
                                         // The device gets 10 one-second ticks to come back before
                                         // the connection is torn down.
-                                        this.reconnectTimerValue = 10;
+                                        this.reconnectTimerValue = Constants.ReconnectWaitingTime;
                                         this.ViewModel.ModalMessage = string.Format(WPFLocalizeExtension.Extensions.LocExtension.GetLocalizedValue<string>("S_WaitingReconnect"), this.ViewModel.ConnectedProduct.ProductTypeString, $"{this.reconnectTimerValue}");
                                         this.ViewModel.ProcessType = ProcessType.WaitingReconnect;
                                     }
@@ -1006,7 +1006,7 @@ namespace PokayokeToolsSettings
                 this.WriteToDebugWindow("Application bootup.");
                 this.WriteToDebugWindow("Process command line options...");
 
-                if (args.Any(option => this.IsOptionArgumentMatched(option, "/debug_window")))
+                if (args.Any(option => this.IsOptionArgumentMatched(option, Constants.DebugWindowEnabledArgument)))
                 {
                     this.ViewModel.DebugFlags |= DebugFlags.DebugWindow;
                     this.debugWindow = new PokayokeToolsSettings.Control.DebugWindow();
@@ -1020,7 +1020,7 @@ namespace PokayokeToolsSettings
                     this.WriteToDebugWindow("Command line option: Debug window enabled.");
                 }
 
-                if (args.Any(option => this.IsOptionArgumentMatched(option, "/debug_menu")))
+                if (args.Any(option => this.IsOptionArgumentMatched(option, Constants.DebugMenuEnabledArgument)))
                 {
                     this.ViewModel.DebugFlags |= DebugFlags.DebugMenu;
                     this.WriteToDebugWindow("Command line option: Debug menu enabled.");
@@ -1028,7 +1028,7 @@ namespace PokayokeToolsSettings
                     this.DebugMenu.ConnectMainWindow(this);
                 }
 
-                if (args.Any(option => this.IsOptionArgumentMatched(option, "/dummy_com_port")))
+                if (args.Any(option => this.IsOptionArgumentMatched(option, Constants.UseDummyComPortArgument)))
                 {
                     this.ViewModel.DebugFlags |= DebugFlags.DebugPort;
                     this.WriteToDebugWindow("Command line option: Dummy COM ports enabled.");
@@ -1038,19 +1038,19 @@ namespace PokayokeToolsSettings
                         ;
                 }
 
-                if (args.Any(option => this.IsOptionArgumentMatched(option, "/ignore_firmware_version_compatible_check")))
+                if (args.Any(option => this.IsOptionArgumentMatched(option, Constants.IgnoreFirmwareVersionCompatibleCheckArgument)))
                 {
                     this.ViewModel.DebugFlags |= DebugFlags.DebugIgnoreVersionCompatible;
                     this.WriteToDebugWindow("Command line option: Ignore firmware version compatible check enabled.");
                 }
 
                 // The success option takes priority if both force options are given.
-                if (args.Any(option => this.IsOptionArgumentMatched(option, "/all_command_sucessful_force")))
+                if (args.Any(option => this.IsOptionArgumentMatched(option, Constants.AllCommandSuccessfulForceArgument)))
                 {
                     this.ViewModel.DebugFlags |= DebugFlags.DebugAllCommandSucessful;
                     this.WriteToDebugWindow("Command line option: Force all command result succeful enabled.");
                 }
-                else if (args.Any(option => this.IsOptionArgumentMatched(option, "/all_command_failed_force")))
+                else if (args.Any(option => this.IsOptionArgumentMatched(option, Constants.AllCommandFailedForceArgument)))
                 {
                     this.ViewModel.DebugFlags |= DebugFlags.DebugAllCommandFailed;
                     this.WriteToDebugWindow("Command line option: Force all command result failed enabled.");

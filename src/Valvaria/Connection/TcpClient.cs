@@ -65,13 +65,13 @@ namespace Valvaria.Connection
         /// TCP/IP通信を行うクライアントクラスのコンストラクタです
         /// </summary>
         /// <param name="receiveBufferSize">受信バッファサイズ</param>
-        public TcpClient(int receiveBufferSize = 4096)
+        public TcpClient(int receiveBufferSize = DefaultBufferSize)
         {
             bufferSize = receiveBufferSize;
             SSLEnabled = false;
             KeepAliveEnabled = false;
-            KeepAliveTime = 45000;
-            KeepAliveInterval = 45000;
+            KeepAliveTime = DefaultKeepAliveTime;
+            KeepAliveInterval = DefaultKeepAliveInterval;
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace Valvaria.Connection
         /// <param name="port">サーバーのポート番号</param>
         /// <param name="timeout">接続要求終了までのタイムアウト</param>
         /// <returns>接続に成功した場合はTrue、さもなければFalseを返す</returns>
-        public bool Connect(string host, int port, int timeout = 21000)
+        public bool Connect(string host, int port, int timeout = DefaultConnectionTimeout)
         {
             var task = this.ConnectAsync(host, port, timeout);
             // Blocks the calling thread until the connect task finishes. From the UI thread this
@@ -127,7 +127,7 @@ namespace Valvaria.Connection
         /// <param name="localBindingPort">ローカルネットワークのポート番号</param>
         /// <param name="timeout">接続要求終了までのタイムアウト</param>
         /// <returns>接続に成功した場合はtrue、さもなければfalseを返す</returns>
-        public bool Connect(string host, int port, string localBindingIp, int localBindingPort, int timeout = 21000)
+        public bool Connect(string host, int port, string localBindingIp, int localBindingPort, int timeout = DefaultConnectionTimeout)
         {
             var task = this.ConnectAsync(host, port, localBindingIp, localBindingPort, timeout);
             return task.Result;
@@ -140,7 +140,7 @@ namespace Valvaria.Connection
         /// <param name="port">サーバーのポート番号</param>
         /// <param name="timeout">接続要求終了までのタイムアウト</param>
         /// <returns>接続に成功した場合はTrue、さもなければFalseを返す</returns>
-        public Task<bool> ConnectAsync(string host, int port, int timeout = 21000)
+        public Task<bool> ConnectAsync(string host, int port, int timeout = DefaultConnectionTimeout)
         {
             return ConnectAsync(host, port, "", -1, timeout);
         }
@@ -153,7 +153,7 @@ namespace Valvaria.Connection
         /// <param name="localBindingPort">ローカルネットワークのポート番号</param>
         /// <param name="timeout">接続要求終了までのタイムアウト</param>
         /// <returns>接続に成功した場合はtrue、さもなければfalseを返す</returns>
-        public Task<bool> ConnectAsync(string host, int port, string localBindingIp = "", int localBindingPort = -1, int timeout = 21000)
+        public Task<bool> ConnectAsync(string host, int port, string localBindingIp = "", int localBindingPort = -1, int timeout = DefaultConnectionTimeout)
         {
             return Task.Factory.StartNew(() =>
             {

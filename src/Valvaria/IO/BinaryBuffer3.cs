@@ -48,7 +48,7 @@ namespace Valvaria.IO
             // of 10,000.
             dataShiftSize = dataLimit / 100;
             startIndex = 0;
-            endIndex = -1;
+            endIndex = NotAssigned;
             internalBuffer = new byte[dataLimit + dataShiftSize];
         }
 

@@ -83,10 +83,10 @@ namespace Valvaria.Product.Signal
             var value0String = unmaskedDataString.Substring(3, 1);
             // Each digit 0-15 is XORed with 10 ('\n'), so the result stays within 0-15. For
             // example, "0000" gives 10*4096 + 10*256 + 10*16 + 10 = 43690, and "AAAA" gives 0.
-            var value3 = (Convert.ToInt32(value3String, 16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(16, 3));
-            var value2 = (Convert.ToInt32(value2String, 16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(16, 2));
-            var value1 = (Convert.ToInt32(value1String, 16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(16, 1));
-            var value0 = (Convert.ToInt32(value0String, 16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(16, 0));
+            var value3 = (Convert.ToInt32(value3String, Base16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(Base16, 3));
+            var value2 = (Convert.ToInt32(value2String, Base16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(Base16, 2));
+            var value1 = (Convert.ToInt32(value1String, Base16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(Base16, 1));
+            var value0 = (Convert.ToInt32(value0String, Base16) ^ EncryptMaskByte) * Convert.ToInt32(Math.Pow(Base16, 0));
 
             // 最下位にはビットシフトをしない
             return value3 + value2 + value1 + value0;

@@ -27,7 +27,7 @@ namespace Valvaria.Product.Signal
                     return 0;
                 }
 
-                return Convert.ToInt32(System.Text.Encoding.ASCII.GetString(bytes), 16);
+                return Convert.ToInt32(System.Text.Encoding.ASCII.GetString(bytes), Base16);
             }
         }
 

@@ -56,7 +56,7 @@ namespace Valvaria.Product.Signal {
 			// The output is always two ASCII characters. The first stays '0' and the second is '0'
 			// or '1'.
 			var arr = new[] { (byte)Ascii.Zero, (byte)Ascii.Zero };
-			var value = Convert.ToString(0 + (IsLowBatteryConstant ? 1 : 0), 16);
+			var value = Convert.ToString(0 + (IsLowBatteryConstant ? 1 : 0), TW800SignalBase.Base16);
 			var bytes = Encoding.ASCII.GetBytes(value);
 
 			// A value that does not fit in one hex character falls back to "00".

@@ -21,7 +21,7 @@ namespace PokayokeToolsSettings.Control.Pane.Common
         /// </summary>
         private List<VersionInformationPaneViewModel.DependencyLibrary> GetDependencyLibraries()
         {
-            var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("PokayokeToolsSettings.3rdparty_licenses.tsv");
+            var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(Constants.ThirdpartyLicenseFileResourceIdentifier);
 
             List<VersionInformationPaneViewModel.DependencyLibrary> libs = new List<VersionInformationPaneViewModel.DependencyLibrary>();
             // A missing resource yields an empty list rather than an error.

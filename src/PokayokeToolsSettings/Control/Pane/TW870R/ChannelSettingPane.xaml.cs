@@ -168,7 +168,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     return Util.SmartSleep(TaskTimeout + TaskWaitingOffset, () =>
                     {
                         // 通信が即終わってしまった場合 => ダイアログが不自然に見えるので一時停止させる。
-                        if ((System.DateTime.Now - currentDateTime).TotalMilliseconds < 1500) { return false; }
+                        if ((System.DateTime.Now - currentDateTime).TotalMilliseconds < Constants.MinSettingInProgressTime) { return false; }
 
                         return task.Done || productTemporaryDiscnnectDetected;
                     }, 10);

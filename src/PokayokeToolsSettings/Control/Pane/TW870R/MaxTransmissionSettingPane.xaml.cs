@@ -124,7 +124,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     return Util.SmartSleep(TaskTimeout + TaskWaitingOffset, () =>
                     {
                         // A reply that comes at once still keeps the message up for a moment.
-                        if ((System.DateTime.Now - currentDateTime).TotalMilliseconds < 1500) { return false; }
+                        if ((System.DateTime.Now - currentDateTime).TotalMilliseconds < Constants.MinSettingInProgressTime) { return false; }
 
                         return task.Done || productTemporaryDiscnnectDetected;
                     }, 10);

@@ -56,7 +56,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
             viewModel = new UpdatePaneViewModel(mainWindow.ViewModel);
             DataContext = viewModel;
-            romPassword = Util.GetEmbeddedResourceStringByName("num.lib");
+            romPassword = Util.GetEmbeddedResourceStringByName(Constants.CoreKeyFile);
             productTemporaryDiscnnectDetected = false;
 
             Refresh();
@@ -332,7 +332,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
                 // One receive buffer is shared by every order in both lists. Stale bytes from a
                 // previous reply may therefore be scanned when the next command's reply arrives.
-                var buffer = new BinaryBuffer3(1000000);
+                var buffer = new BinaryBuffer3(BinaryBuffer3.DefaultDataLimit);
                 slaveWriteOrders = CreateWritingCommandTaskOrders(slaveRom, buffer);
                 masterWriteOrders = CreateWritingCommandTaskOrders(masterRom, buffer);
 
@@ -531,7 +531,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
             var commandTaskOrders = new List<CommandTaskOrder>();
 
             //128バイトに分けて送る
-            int splitCountByMaxPayloadLength = (int)Math.Ceiling((rom.Source.Length / 128d));
+            int splitCountByMaxPayloadLength = (int)Math.Ceiling((rom.Source.Length / (double)MaxPayloadLength));
             for (int i = 0; i < splitCountByMaxPayloadLength; ++i)
             {
                 var payload = rom.Source.Skip(i * MaxPayloadLength).Take(MaxPayloadLength).ToArray();
@@ -583,7 +583,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                         taskOrder.SetResultValue(_recvCommand);
                         // Any matching reply marks the order done. A nonzero status code makes it
                         // UnknownError instead of Completed, which the caller treats as a failed pass.
-                        taskOrder.SetDone(_recvCommand.StatusCode == 0 ? PokayokeToolsSettings.TaskOrder.TaskStatus.Completed : PokayokeToolsSettings.TaskOrder.TaskStatus.UnknownError);
+                        taskOrder.SetDone(_recvCommand.StatusCode == UpdateCommandBase.ValidStatusCodeValue ? PokayokeToolsSettings.TaskOrder.TaskStatus.Completed : PokayokeToolsSettings.TaskOrder.TaskStatus.UnknownError);
                         taskOrder.ResetEvent.Set();
                         return true;
                     }
@@ -609,7 +609,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
             {
                 if (updateCommand != null) break;
 
-                var keyPosition = buffer.FindFromHead(new byte[] { 0x01 });
+                var keyPosition = buffer.FindFromHead(UpdateCommandBase.StartCodes);
                 if (keyPosition == -1)
                 {
                     buffer.Clear();
