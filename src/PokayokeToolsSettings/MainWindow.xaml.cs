@@ -71,7 +71,7 @@ namespace PokayokeToolsSettings
         //Initialize
         public MainWindow()
         {
-            var culture = global::System.Globalization.CultureInfo.CurrentUICulture;
+            var culture = System.Globalization.CultureInfo.CurrentUICulture;
             var comPortDefinitorList = Util.GetComPortDefinitions();
             var latestAvailableComPorts = comPortDefinitorList.Select(definition => definition.ComName).ToList();
             // Selects the first port whose device name matches the CP210x bridge. If none matches,
@@ -115,7 +115,7 @@ namespace PokayokeToolsSettings
             this.ViewModel.Title = Constants.ApplicationName;
             // EnsureHandle creates the window handle before the window is shown, so device-change
             // messages are received right away.
-            var source = (HwndSource)HwndSource.FromHwnd(new WindowInteropHelper(this).EnsureHandle());  //Create window handle.
+            var source = HwndSource.FromHwnd(new WindowInteropHelper(this).EnsureHandle());  //Create window handle.
             source.AddHook(WndProc); //Hook messages.
 
             //メニュー(画面)作成及び追加
@@ -172,7 +172,7 @@ namespace PokayokeToolsSettings
             // Each message is always written to the console. The debug window receives it only
             // when that window is open, and it is updated through the dispatcher because callers
             // include background threads.
-            global::System.Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ": " + debugMessage);
+            Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + ": " + debugMessage);
             if (this.debugWindow is null)
             {
                 return;
@@ -257,7 +257,7 @@ namespace PokayokeToolsSettings
         {
             this.taskOrderQueue = new ConcurrentQueue<ITaskOrder>();
             this.comPortWatchTaskCancelTokenSource = new CancellationTokenSource();
-            this.comPortWatchTask = global::System.Threading.Tasks.Task.Factory.StartNew(
+            this.comPortWatchTask = Task.Factory.StartNew(
                 async () => //taskを戻り値とすることで完全な非同期として取り扱いとする
                 {
                     while (true)
@@ -401,7 +401,7 @@ namespace PokayokeToolsSettings
                         }
                         catch (System.Exception e1)
                         {
-                            global::System.Console.WriteLine(e1.Message);
+                            Console.WriteLine(e1.Message);
                         }
 
                         // The 50 ms pause sets how often the queue is polled. The loop only exits
@@ -533,9 +533,9 @@ namespace PokayokeToolsSettings
         {
             if (msg == WM_DEVICECHANGE)
             {
-                var EventID = ((IntPtr)wParam).ToInt32();
+                var eventId = wParam.ToInt32();
                 this.WriteToDebugWindow($"System event called: {hwnd} / {msg} / {wParam}({wParam.ToString("x")}) / {lParam}({lParam.ToString("x")}) / {handled}");
-                switch (EventID)
+                switch (eventId)
                 {
                     case DBT_DEVICEARRIVAL:
                         {

@@ -18,11 +18,7 @@ namespace PokayokeToolsSettings.Connection
         /// <returns></returns>
         public static IConnection Create(IProduct product, ConnectionParameter parameter)
         {
-            // The core connection is built before the product type is read, so an unknown
-            // ConnectionType throws here first.
-            IConnection connection = CoreConnectionFactory.Create(parameter);
-            var productType = product.ProductType;
-            return connection;
+            return CoreConnectionFactory.Create(parameter);
         }
     }
 }

@@ -319,7 +319,6 @@ namespace Valvaria.Connection
                 // Each callback delivers exactly the bytes from one read. Messages can be split or
                 // merged across calls.
                 buffer = rs.ToArray();
-                var value = Encoding.UTF8.GetString(buffer);
                 rs.Close();
                 rs = new MemoryStream();
             }
@@ -351,7 +350,7 @@ namespace Valvaria.Connection
         {
             // Returns null when SSLEnabled is set but no SslStream exists, for example if the flag
             // changed after connecting.
-            return sslEnabled ? ss : (Stream)ns;
+            return sslEnabled ? ss : ns;
         }
 
         /// <summary>

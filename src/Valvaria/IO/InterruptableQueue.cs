@@ -47,18 +47,16 @@ namespace Valvaria.IO
             lock (fetchLock)
             {
                 var isSuccess = false;
-                T outData;
                 // Choosing the queue and dequeuing happen under one lock, so two readers cannot
                 // both see one priority item and then miss it.
                 if (0 < priorityQueue.Count)
                 {
-                    isSuccess = priorityQueue.TryDequeue(out outData);
+                    isSuccess = priorityQueue.TryDequeue(out data);
                 }
                 else
                 {
-                    isSuccess = mainQueue.TryDequeue(out outData);
+                    isSuccess = mainQueue.TryDequeue(out data);
                 }
-                data = outData;
                 return isSuccess;
             }
         }
@@ -67,16 +65,14 @@ namespace Valvaria.IO
             lock (fetchLock)
             {
                 var isSuccess = false;
-                T outData;
                 if (0 < priorityQueue.Count)
                 {
-                    isSuccess = priorityQueue.TryPeek(out outData);
+                    isSuccess = priorityQueue.TryPeek(out data);
                 }
                 else
                 {
-                    isSuccess = mainQueue.TryPeek(out outData);
+                    isSuccess = mainQueue.TryPeek(out data);
                 }
-                data = outData;
                 return isSuccess;
             }
         }

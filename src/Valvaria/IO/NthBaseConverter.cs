@@ -20,7 +20,7 @@ namespace Valvaria.IO
             // The digit list is copied once, so later changes to the source sequence do not affect
             // the converter.
             var characters = definedCharacters.ToArray();
-            Func<int, string> convert = (int decimalValue) =>
+            return (int decimalValue) =>
             {
                 var converted = string.Empty;
                 var nthBase = characters.Length;
@@ -40,15 +40,14 @@ namespace Valvaria.IO
                     formatableValue = calculatedValue;
                 } while (nthBase <= formatableValue);
                 // n進法では10進法数の0を超えた値の場合は1、0以外の場合はn進法の値を配置する
-                converted += formatableValue > 0 ? characters[(int)formatableValue] : "";
+                converted += formatableValue > 0 ? characters[formatableValue] : "";
                 // n進法数の値を作成する
                 foreach (var calculated in remainders)
                 {
-                    converted += characters[(int)calculated];
+                    converted += characters[calculated];
                 }
                 return converted;
             };
-            return convert;
         }
         /// <summary>
         /// 与えられたn進法の文字一覧からn進法の値から0が付加された10進法数に変換するメソッドを作成する
@@ -61,7 +60,7 @@ namespace Valvaria.IO
             // Digits are looked up by exact string, so each must be a single character and unique.
             // A duplicate throws in ToDictionary.
             var conversionTable = definedCharacters.Select((definedCharacter, index) => new { index, definedCharacter }).ToDictionary(obj => obj.definedCharacter, obj => obj.index);
-            Func<string, int> convert = (string nthBaseValue) =>
+            return (string nthBaseValue) =>
             {
                 var decimalValue = 0;
                 var nthBase = characters.Length;
@@ -85,7 +84,6 @@ namespace Valvaria.IO
                 decimalValue += conversionTable[nthBaseValue[valueLiterals - 1].ToString()];
                 return decimalValue;
             };
-            return convert;
         }
     }
 }

@@ -91,7 +91,7 @@ namespace PokayokeToolsSettings.Connection.Core
             try
             {
                 // The state becomes Disconnected whatever it was.
-                connectionStatus = connectionStatus = ConnectionStatus.Disconnected;
+                connectionStatus = ConnectionStatus.Disconnected;
                 return true;
             }
             catch

@@ -240,8 +240,7 @@ namespace Valvaria.Product.Command {
 			// Strips the command text and separator from the front, and the break code from the
 			// end. For example "@?Version 1.0\r\n" gives "1.0". The front skip always counts the
 			// separator, even when the separation code is None.
-			var replayBytes = Bytes.Skip(Command.Length + AtCommandEnumExtension.ToCodeString(SeparationCode).Length).Reverse().Skip(BreakCode.Length).Reverse().ToArray();
-			return replayBytes;
+			return Bytes.Skip(Command.Length + AtCommandEnumExtension.ToCodeString(SeparationCode).Length).Reverse().Skip(BreakCode.Length).Reverse().ToArray();
 		}
 
 		/// <summary>

@@ -192,9 +192,7 @@ namespace Valvaria.Product.Signal
             var productCode = GetProductCode(serialNo);
             // The two characters are read as hex digits, so "4A" gives 4*16 + 10 = 74. Non-hex
             // characters throw FormatException.
-            var result = Convert.ToInt32(productCode[0].ToString(), TW800SignalBase.Base16) * TW800SignalBase.Base16 + Convert.ToInt32(productCode[1].ToString(), TW800SignalBase.Base16);
-
-            return result;
+            return Convert.ToInt32(productCode[0].ToString(), TW800SignalBase.Base16) * TW800SignalBase.Base16 + Convert.ToInt32(productCode[1].ToString(), TW800SignalBase.Base16);
         }
 
         /// <summary>

@@ -246,7 +246,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 {
                     viewModel.ProductTypeIsCompatible = false;
                     viewModel.VersionIsCompatible = false;
-                    viewModel.CompatibleCheckResultString = string.Format(WPFLocalizeExtension.Extensions.LocExtension.GetLocalizedValue<string>("S_FirmwareFileCorrupted"));
+                    viewModel.CompatibleCheckResultString = WPFLocalizeExtension.Extensions.LocExtension.GetLocalizedValue<string>("S_FirmwareFileCorrupted");
                 }
             }
         }

@@ -63,7 +63,6 @@ namespace PokayokeToolsSettings.Lib.Product.FirmwareUpdate
             foreach (var mapString in maps)
             {
                 var hash = (hashes.FirstOrDefault(hashRow => hashRow[0] == mapString[0]) ?? throw new FileFormatException($"{mapString[0]} file hash value was not found."))[1];
-                var hashCalculated = GetSHA256HashString(zipEntryDictionary[mapString[0]]);
                 var rom = new Rom(mapString[2], mapString[1], zipEntryDictionary[mapString[0]], hash);
                 if (!rom.IsValid())
                 {

@@ -65,7 +65,7 @@ namespace Valvaria.Product.Command.TW870R.Update
                     = Bytes.Skip(StartCodes.Length).Take(DataLengthAreaLength).ToArray();
                 if (dataLengthAreaBytes is null || dataLengthAreaBytes.Length != DataLengthAreaLength) { return 0; }
 
-                return (int)dataLengthAreaBytes[0];
+                return dataLengthAreaBytes[0];
             }
         }
         /// <summary>
@@ -214,9 +214,7 @@ namespace Valvaria.Product.Command.TW870R.Update
             // The CRC is appended high byte first, matching the reversed comparison in
             // CheckDataIsValid.
             var writeDataCrc16cCode = CrcCalculator.ComputeChecksumBytes(writeCode).Reverse();
-            var sendDatas = writeCode.Concat(writeDataCrc16cCode).ToArray();
-
-            return sendDatas;
+            return writeCode.Concat(writeDataCrc16cCode).ToArray();
         }
     }
 }
