@@ -807,9 +807,9 @@ namespace PokayokeToolsSettings
                 case PokayokeToolsSettings.Product.ProductType.TW870REXP:
                 case PokayokeToolsSettings.Product.ProductType.TW870R:
                 case PokayokeToolsSettings.Product.ProductType.TW870REXL:
-                    if (product is PokayokeToolsSettings.Product.TW870.TW870R TW870R)
+                    if (product is PokayokeToolsSettings.Product.TW870.TW870R tw870r)
                     {
-                        if (TW870R.IsMonitorMode()) //If mode is TX/RX setting mode, call convert sequence.
+                        if (tw870r.IsMonitorMode()) //If mode is TX/RX setting mode, call convert sequence.
                         {
                             //Configure "serial data stream converter" which convert serial data stream to signal monitor.
                             StreamConverter streamConverter = new StreamConverter(new List<StreamFormat>() { TW800SignalMonitor });
@@ -843,7 +843,7 @@ namespace PokayokeToolsSettings
                                 return true;
                             });
                         }
-                        else if (TW870R.IsSoftwareUpdateMode())
+                        else if (tw870r.IsSoftwareUpdateMode())
                         {
 
                         }

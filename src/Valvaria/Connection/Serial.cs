@@ -86,16 +86,16 @@ namespace Valvaria.Connection
         /// <returns>true:操作開始成功, false:操作開始失敗</returns>
         public bool SerialConnect()
         {
-            bool f = false;
+            bool result = false;
 
             if (!serial.IsOpen)
             {
                 // Open throws if the port is missing or already in use. A false return only means
                 // the port was already open.
                 serial.Open();      // シリアル通信開始
-                f = true;
+                result = true;
             }
-            return (f);
+            return (result);
         }
         /// <summary>
         /// シリアルポートを閉じます
@@ -103,14 +103,14 @@ namespace Valvaria.Connection
         /// <returns>true:操作終了成功, false:操作終了失敗</returns>
         public bool SerialDisconnect()
         {
-            bool f = false;
+            bool result = false;
 
             if (serial.IsOpen)
             {
                 serial.Close();     // シリアル通信終了
-                f = true;
+                result = true;
             }
-            return (f);
+            return (result);
         }
         // シリアルポートオープンステータス
         public bool SerialIsOpen
@@ -126,9 +126,9 @@ namespace Valvaria.Connection
         {
             // Reads only what is buffered right now, so one device message can arrive split across
             // several callbacks. Framing is left to OnReceive.
-            byte[] receivedString = new byte[serial.BytesToRead];
-            serial.Read(receivedString, 0, receivedString.GetLength(0));
-            OnReceive?.Invoke(receivedString);
+            byte[] receivedBytes = new byte[serial.BytesToRead];
+            serial.Read(receivedBytes, 0, receivedBytes.GetLength(0));
+            OnReceive?.Invoke(receivedBytes);
         }
 
         /// <summary>
@@ -138,14 +138,14 @@ namespace Valvaria.Connection
         /// <returns>true:操作成功, false:操作失敗</returns>
         public bool DataSend(byte[] data)
         {
-            bool f = false;
+            bool result = false;
 
             if (serial.IsOpen)
             {
                 serial.Write(data, 0, data.Length);      // ポートへの出力①(byte型)
-                f = true;
+                result = true;
             }
-            return (f);
+            return (result);
         }
         /// <summary>
         /// 利用可能なシリアルポートを取得します

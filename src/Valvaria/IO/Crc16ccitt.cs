@@ -28,7 +28,7 @@ namespace Valvaria.IO
         /// </summary>
         public Crc16ccitt()
         {
-            Crc16Ccitt(InitialCrcValue.Zeros);
+            CreateTable(InitialCrcValue.Zeros);
         }
         /// <summary>
         /// 計算を実行する（バイナリ）
@@ -77,7 +77,7 @@ namespace Valvaria.IO
         /// テーブルの作成
         /// </summary>
         /// <param name="initialValue"></param>
-        void Crc16Ccitt(InitialCrcValue initialValue)
+        void CreateTable(InitialCrcValue initialValue)
         {
             this.initialValue = (ushort)initialValue;
             var table = this.table;

@@ -422,10 +422,10 @@ namespace Valvaria.IO
                         var end = false;
                         for (var i = 0; i < format.EndBytes.Length; i++)
                         {
-                            var data2 = Convert.ToByte(workBuffer.ReadByte());
-                            if (data2 == format.EndBytes[i])
+                            var endByte = Convert.ToByte(workBuffer.ReadByte());
+                            if (endByte == format.EndBytes[i])
                             {
-                                chunk.Write(new byte[] { data2 }, 0, 1);
+                                chunk.Write(new byte[] { endByte }, 0, 1);
                                 writeBytesCount++;
                             }
                             else
@@ -448,8 +448,8 @@ namespace Valvaria.IO
                         {
                             for (var i = 0; i < format.AfterEndBytesLength; i++)
                             {
-                                var data3 = Convert.ToByte(workBuffer.ReadByte());
-                                chunk.Write(new byte[] { data3 }, 0, 1);
+                                var afterEndByte = Convert.ToByte(workBuffer.ReadByte());
+                                chunk.Write(new byte[] { afterEndByte }, 0, 1);
                                 writeBytesCount++;
                             }
                             results.Add(new KeyValuePair<long, byte[]>(this.absolutePositionOffset + foundPoint, chunk.ToArray()));

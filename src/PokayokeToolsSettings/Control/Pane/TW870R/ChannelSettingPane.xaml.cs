@@ -32,8 +32,8 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
         /// Set by the disconnect event and polled by the wait loop so a lost connection ends the
         /// wait early instead of running to the timeout.
         /// </summary>
-        bool productTemporaryDiscnnectDetected;
-        bool productReconectDetected;
+        bool productTemporaryDisconnectDetected;
+        bool productReconnectDetected;
 
 
         public ChannelSettingPane(MainWindow mw) : base(mw)
@@ -56,14 +56,14 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 // Records the reconnect so a pending error handler can tell a recovered link from
                 // one that never came back.
                 case EventCode.ProductReconnected:
-                    productReconectDetected = true;
+                    productReconnectDetected = true;
                     Refresh();
                     break;
 
                 // Only flagged here; the running send notices the flag in its wait loop, so no
                 // refresh happens on a temporary drop.
                 case EventCode.ProductTemporaryDisconnected:
-                    productTemporaryDiscnnectDetected = true;
+                    productTemporaryDisconnectDetected = true;
                     break;
             }
         }
@@ -140,8 +140,8 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 button.IsEnabled = false;
                 // Both flags are cleared before sending so events from an earlier attempt cannot
                 // end this wait or mark it as reconnected.
-                productTemporaryDiscnnectDetected = false;
-                productReconectDetected = false;
+                productTemporaryDisconnectDetected = false;
+                productReconnectDetected = false;
 
                 viewModel.MainViewModel.ProcessType = ProcessType.WaitingResponseWhileSetting;
                 viewModel.MainViewModel.ModalMessage = string.Format(LocExtension.GetLocalizedValue<string>("S_WhileSetting"), viewModel.MainViewModel.ConnectedProduct.ProductTypeString);
@@ -170,13 +170,13 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                         // 通信が即終わってしまった場合 => ダイアログが不自然に見えるので一時停止させる。
                         if ((System.DateTime.Now - currentDateTime).TotalMilliseconds < Constants.MinSettingInProgressTime) { return false; }
 
-                        return task.Done || productTemporaryDiscnnectDetected;
+                        return task.Done || productTemporaryDisconnectDetected;
                     }, 10);
                 });
 
                 // A disconnect during the wait is treated as a failure even if the task has
                 // already completed.
-                if (productTemporaryDiscnnectDetected)
+                if (productTemporaryDisconnectDetected)
                     throw new ConnectionLostException();
 
 
@@ -234,7 +234,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 {
                     return Util.SmartSleep(9000, () =>
                     {
-                        return productReconectDetected;
+                        return productReconnectDetected;
                     }, 10);
                 });
 
@@ -242,7 +242,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
                 // After a reconnect the pane shows a generic error here; with no reconnect the
                 // user is notified through a task order when it ends.
-                if (productReconectDetected)
+                if (productReconnectDetected)
                 {
                     mainWindow.ViewModel.ProcessType = ProcessType.ErrorStopped;
                     viewModel.ResultString = string.Format(LocExtension.GetLocalizedValue<string>("S_ErrorOccurred"), string.Empty);

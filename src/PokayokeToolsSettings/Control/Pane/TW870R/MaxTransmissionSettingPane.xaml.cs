@@ -24,8 +24,8 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
         static readonly MaxTransmissionCountCommand MaxTransmissionCountSetCommand = new MaxTransmissionCountCommand(true);
 
         MaxTransmissionPaneViewModel viewModel;
-        bool productTemporaryDiscnnectDetected;
-        bool productReconectDetected;
+        bool productTemporaryDisconnectDetected;
+        bool productReconnectDetected;
 
         public MaxTransmissionSettingPane(MainWindow mw) : base(mw)
         {
@@ -45,12 +45,12 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     break;
 
                 case EventCode.ProductReconnected:
-                    productReconectDetected = true;
+                    productReconnectDetected = true;
                     Refresh();
                     break;
 
                 case EventCode.ProductTemporaryDisconnected:
-                    productTemporaryDiscnnectDetected = true;
+                    productTemporaryDisconnectDetected = true;
                     break;
             }
         }
@@ -91,8 +91,8 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
             try
             {
                 button.IsEnabled = false;
-                productTemporaryDiscnnectDetected = false;
-                productReconectDetected = false;
+                productTemporaryDisconnectDetected = false;
+                productReconnectDetected = false;
 
                 viewModel.MainViewModel.ProcessType = ProcessType.WaitingResponseWhileSetting;
                 viewModel.MainViewModel.ModalMessage = string.Format(LocExtension.GetLocalizedValue<string>("S_WhileSetting"), productTypeString);
@@ -126,11 +126,11 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                         // A reply that comes at once still keeps the message up for a moment.
                         if ((System.DateTime.Now - currentDateTime).TotalMilliseconds < Constants.MinSettingInProgressTime) { return false; }
 
-                        return task.Done || productTemporaryDiscnnectDetected;
+                        return task.Done || productTemporaryDisconnectDetected;
                     }, 10);
                 });
 
-                if (productTemporaryDiscnnectDetected || task.TaskStatus != TaskStatus.Completed)
+                if (productTemporaryDisconnectDetected || task.TaskStatus != TaskStatus.Completed)
                     throw new ConnectionLostException();
 
                 mainWindow.ViewModel.ProcessType = ProcessType.Waiting;
@@ -145,13 +145,13 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 {
                     return Util.SmartSleep(9000, () =>
                     {
-                        return productReconectDetected;
+                        return productReconnectDetected;
                     }, 10);
                 });
 
                 viewModel.HasError = true;
 
-                if (productReconectDetected)
+                if (productReconnectDetected)
                 {
                     mainWindow.ViewModel.ProcessType = ProcessType.ErrorStopped;
                     viewModel.ResultString = string.Format(LocExtension.GetLocalizedValue<string>("S_ErrorOccurred"), string.Empty);

@@ -43,7 +43,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
         }
 
         private static Crc16ccitt CrcCalculator = new Crc16ccitt();
-        private bool productTemporaryDiscnnectDetected;
+        private bool productTemporaryDisconnectDetected;
         private bool productReconnectDetected;
         private bool productDisconnectDetected;
         private UpdatePaneViewModel viewModel;
@@ -57,7 +57,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
             viewModel = new UpdatePaneViewModel(mainWindow.ViewModel);
             DataContext = viewModel;
             romPassword = Util.GetEmbeddedResourceStringByName(Constants.CoreKeyFile);
-            productTemporaryDiscnnectDetected = false;
+            productTemporaryDisconnectDetected = false;
 
             Refresh();
         }
@@ -93,7 +93,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     Refresh();
                     break;
                 case EventCode.ProductTemporaryDisconnected:
-                    productTemporaryDiscnnectDetected = true;
+                    productTemporaryDisconnectDetected = true;
                     break;
                 case EventCode.ProductReconnected:
                     productReconnectDetected = true;
@@ -215,13 +215,13 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
         private void SelectFirmwareButtonClicked(object sender, RoutedEventArgs e)
         {
-            var sfd = new Microsoft.Win32.OpenFileDialog();
-            sfd.Filter = "hrom|*.hrom";
-            sfd.FilterIndex = 1;
+            var openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            openFileDialog.Filter = "hrom|*.hrom";
+            openFileDialog.FilterIndex = 1;
 
-            if (sfd.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                var selectedPath = sfd.FileName;
+                var selectedPath = openFileDialog.FileName;
 
                 // Any failure while reading or checking the file, including a version parse error,
                 // is shown as a corrupted firmware file.
@@ -275,7 +275,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 return;
             }
 
-            productTemporaryDiscnnectDetected = false;
+            productTemporaryDisconnectDetected = false;
             productReconnectDetected = false;
 
             if (
@@ -294,9 +294,9 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
             // The confirmation dialog is modal, so the device could drop or reappear while it was
             // open. Any such change cancels the update before anything is sent.
-            if (productTemporaryDiscnnectDetected || productReconnectDetected)
+            if (productTemporaryDisconnectDetected || productReconnectDetected)
             {
-                mainWindow.WriteToDebugWindow(string.Format("ProductStatusChanged: {0} / {1}", productTemporaryDiscnnectDetected, productReconnectDetected));
+                mainWindow.WriteToDebugWindow(string.Format("ProductStatusChanged: {0} / {1}", productTemporaryDisconnectDetected, productReconnectDetected));
                 return;
             }
 
@@ -320,7 +320,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
             try
             {
-                productTemporaryDiscnnectDetected = false;
+                productTemporaryDisconnectDetected = false;
                 productReconnectDetected = false;
                 viewModel.IsUpdating = true;
 
@@ -369,7 +369,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                         // A temporary disconnect also ends the wait in
                         // ExecuteCommandTaskOrderAsync early. The loop therefore aborts the whole
                         // update here instead of retrying against a missing device.
-                        if (productTemporaryDiscnnectDetected)
+                        if (productTemporaryDisconnectDetected)
                         {
                             throw new ConnectionLostException();
                         }
@@ -401,7 +401,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
 
                         writingDone = await ExecuteCommandTaskOrders(commandTaskOrders, actionForOneCommandSuccess);
 
-                        if (productTemporaryDiscnnectDetected)
+                        if (productTemporaryDisconnectDetected)
                         {
                             throw new ConnectionLostException();
                         }
@@ -458,7 +458,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 viewModel.MainViewModel.ProgressRate = -1;
                 // After a temporary disconnect, the finally block shows no success or error
                 // dialog, because the connection-loss path has already reported to the user.
-                if (!productTemporaryDiscnnectDetected)
+                if (!productTemporaryDisconnectDetected)
                 {
                     if (succeeded)
                     {
@@ -561,7 +561,7 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                 // The wait lasts the order's timeout plus 500 ms and is polled every 10 ms. It
                 // ends early on completion or on a temporary disconnect. The result is true only
                 // for Completed, so a timeout counts as failure.
-                Util.SmartSleep(commandTaskorder.Timeout + TaskWaitingOffset, () => commandTaskorder.Done || productTemporaryDiscnnectDetected, 10);
+                Util.SmartSleep(commandTaskorder.Timeout + TaskWaitingOffset, () => commandTaskorder.Done || productTemporaryDisconnectDetected, 10);
                 return commandTaskorder.TaskStatus == PokayokeToolsSettings.TaskOrder.TaskStatus.Completed;
             });
         }
@@ -615,14 +615,14 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     buffer.Clear();
                     break;
                 }
-                var parameterPosition = buffer.Pick(keyPosition, -1);
+                var bytesFromKey = buffer.Pick(keyPosition, -1);
 
                 // If the length byte or the declared length is not yet fully buffered, the loop
                 // stops and waits for more bytes in a later callback.
-                if (parameterPosition.Length < 2) break;
-                var parameterLength = parameterPosition[1];
+                if (bytesFromKey.Length < 2) break;
+                var parameterLength = bytesFromKey[1];
 
-                if (parameterLength > parameterPosition.Length - 1)
+                if (parameterLength > bytesFromKey.Length - 1)
                 {
                     break;
                 }
