@@ -11,12 +11,12 @@ namespace PokayokeToolsSettings
         public const string CoreKeyFile = "num.lib";
         public const string DefaultComDeviceName = "Silicon Labs CP210x USB to UART Bridge";
 
-        /// <summary>
-        /// Startup switches follow; values are parsed using BootupArgumentKeyValueSeparator.
-        /// </summary>
         public const int ReconnectWaitingTime = 10;
         public const int MinSettingInProgressTime = 1500;
 
+        /// <summary>
+        /// Startup switches follow; values are parsed using BootupArgumentKeyValueSeparator.
+        /// </summary>
         public const char BootupArgumentKeyValueSeparator = '=';
         public const string DebugWindowEnabledArgument = "/debug_window";
         public const string UseDummyComPortArgument = "/dummy_com_port";

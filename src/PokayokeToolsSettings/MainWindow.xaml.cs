@@ -891,7 +891,7 @@ namespace PokayokeToolsSettings
                     }
                     else
                     {
-                        //Test connection is + succeeded. Configure connection to setup.
+                        //Test connection is succeeded. Configure connection to setup.
                         this.SetupConnection(initialConnection, initializedProduct);
                         this.connection = initialConnection;
                         this.ViewModel.ConnectionStatus = PokayokeToolsSettings.Connection.Enum.ConnectionStatus.Initialized;
@@ -952,7 +952,7 @@ namespace PokayokeToolsSettings
             return menuItems;
         }
 
-        //Identify connected som port product.
+        //Identify connected COM port product.
         private async Task<IProduct> IdentifyConnectedProductAsync(IConnection initialConnection)
         {
             IProduct product = null;

@@ -178,7 +178,7 @@ namespace Valvaria.Product.Signal
         public static bool IsEnGuardSeriesSerialNo(string serialNo) => SeriesCodeIs(serialNo, SeriesCodeEnGuardString);
 
         /// <summary>
-        /// This is an ordinal-insensitive-free prefix check using the current culture's StartsWith.
+        /// This is a culture-sensitive prefix check: StartsWith uses the current culture.
         /// A null serial throws.
         /// </summary>
         private static bool SeriesCodeIs(string serialNo, string seriesCode) => serialNo.StartsWith(seriesCode);
