@@ -123,8 +123,8 @@ namespace Valvaria.Product.Signal
         /// </summary>
         public EnGuardError GetError()
         {
-            var equippedCode = Convert.ToInt32(Encoding.ASCII.GetString(Bytes.Skip(19).Take(1).ToArray()));
-            return (EnGuardError)Enum.ToObject(typeof(EnGuardError), equippedCode);
+            var errorCode = Convert.ToInt32(Encoding.ASCII.GetString(Bytes.Skip(19).Take(1).ToArray()));
+            return (EnGuardError)Enum.ToObject(typeof(EnGuardError), errorCode);
         }
 
         /// <summary>

@@ -576,14 +576,14 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
             // means no matching reply has been assembled yet.
             return new CommandTaskOrder(commandBytes, timeout, (receivedBytes, taskOrder) => 
                 {
-                    var _recvCommand = ParseReceivedBytes(receivedBytes, buffer, evaluationFunc);
+                    var recvCommand = ParseReceivedBytes(receivedBytes, buffer, evaluationFunc);
 
-                    if (_recvCommand != null)
+                    if (recvCommand != null)
                     {
-                        taskOrder.SetResultValue(_recvCommand);
+                        taskOrder.SetResultValue(recvCommand);
                         // Any matching reply marks the order done. A nonzero status code makes it
                         // UnknownError instead of Completed, which the caller treats as a failed pass.
-                        taskOrder.SetDone(_recvCommand.StatusCode == UpdateCommandBase.ValidStatusCodeValue ? PokayokeToolsSettings.TaskOrder.TaskStatus.Completed : PokayokeToolsSettings.TaskOrder.TaskStatus.UnknownError);
+                        taskOrder.SetDone(recvCommand.StatusCode == UpdateCommandBase.ValidStatusCodeValue ? PokayokeToolsSettings.TaskOrder.TaskStatus.Completed : PokayokeToolsSettings.TaskOrder.TaskStatus.UnknownError);
                         taskOrder.ResetEvent.Set();
                         return true;
                     }
@@ -632,11 +632,11 @@ namespace PokayokeToolsSettings.Control.Pane.TW870R
                     // Byte 2 of the frame is used as the command code (0 when a stray key byte with a
                     // length below 2 leaves none; such a frame is invalid), and the part after the
                     // three header bytes counts as payload.
-                    var _recvCommand = new UpdateCommandBase(recvCommandBytes.ElementAtOrDefault(2), recvCommandBytes.Length - 3, recvCommandBytes);
+                    var recvCommand = new UpdateCommandBase(recvCommandBytes.ElementAtOrDefault(2), recvCommandBytes.Length - 3, recvCommandBytes);
 
-                    if (_recvCommand.IsValid && evaluationFunc(_recvCommand))
+                    if (recvCommand.IsValid && evaluationFunc(recvCommand))
                     {
-                        updateCommand = _recvCommand;
+                        updateCommand = recvCommand;
                     }
 
                     // This removes everything up to and including the consumed frame, along with
